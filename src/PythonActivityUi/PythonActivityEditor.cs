@@ -1,0 +1,327 @@
+namespace PythonActivityUi
+{
+    using System;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Text;
+    using System.Windows.Forms;
+    using litsdk;
+    using litext;
+
+    internal class PythonActivityEditor : ILitUI
+    {
+        private FileSystemWatcher fileWatcher;
+        private PythonActivity activity;
+        private object refreshLock;
+        private System.ComponentModel.IContainer components;
+        private System.Windows.Forms.Label lblVariables;
+        private litsdk.SelectMultVarName selectVarNames;
+        private System.Windows.Forms.Label lblPyFile;
+        private System.Windows.Forms.Label lblPythonPath;
+        private System.Windows.Forms.Label lblPythonPathCaption;
+        private System.Windows.Forms.LinkLabel llNewFile;
+        private System.Windows.Forms.Label lblDescription;
+        private System.Windows.Forms.LinkLabel llHelp;
+        private System.Windows.Forms.Button btnTest;
+        private System.Windows.Forms.LinkLabel llOpenFolder;
+        private System.Windows.Forms.ComboBox cbPyFile;
+
+        private void OnWatcherRenamed(object f, RenamedEventArgs o)
+        {
+            fileWatcher.EnableRaisingEvents = false;
+            RefreshPyFiles();
+            fileWatcher.EnableRaisingEvents = true;
+        }
+
+        private void OnWatcherChanged(object f, FileSystemEventArgs o)
+        {
+            fileWatcher.EnableRaisingEvents = false;
+            RefreshPyFiles();
+            fileWatcher.EnableRaisingEvents = true;
+        }
+
+        private void OnWatcherCreated(object f, FileSystemEventArgs o)
+        {
+            fileWatcher.EnableRaisingEvents = false;
+            RefreshPyFiles();
+            fileWatcher.EnableRaisingEvents = true;
+        }
+
+        private void SaveToActivity(PythonActivity f)
+        {
+            f.VarList = this.selectVarNames.VarNames;
+            f.PyFile = this.cbPyFile.Text;
+            f.Name = this.tbActivityName.Text;
+        }
+
+        public override void SetActivity(Activity f)
+        {
+            this.activity = f as PythonActivity;
+            this.tbActivityName.Text = this.activity.Name;
+            this.cbPyFile.Text = this.activity.PyFile;
+            if (!string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp))
+            {
+                this.lblPythonPath.Text = PythonActivity.pjMq1mbPvp;
+            }
+            this.selectVarNames.VarNames = this.activity.VarList;
+        }
+
+        private void OnHelpClicked(object f, LinkLabelLinkClickedEventArgs o)
+        {
+            Process.Start(StringResources.StringTable.eTbf2I3q0a(2754));
+        }
+
+        private void OnNewFileClicked(object f, System.Windows.Forms.LinkLabelLinkClickedEventArgs o)
+        {
+            SaveFileDialog v = new SaveFileDialog();
+            v.Filter = StringResources.StringTable.eTbf2I3q0a(3628);
+            v.InitialDirectory = PythonActivity.pFUq6xqdmu;
+            v.DefaultExt = StringResources.StringTable.eTbf2I3q0a(3650);
+            if (v.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            File.WriteAllText(v.FileName, litext.Properties.Resource.python, Encoding.UTF8);
+        }
+
+        private void OnTestClicked(object f, EventArgs o)
+        {
+            PythonActivity v = new PythonActivity();
+            this.SaveToActivity(v);
+            ActivityContext w = API.GetDesignActivityContext();
+            try
+            {
+                v.Validate(w);
+                v.TestExecute(w);
+                MessageBox.Show(StringResources.StringTable.eTbf2I3q0a(2922), StringResources.StringTable.eTbf2I3q0a(2384));
+            }
+            catch (System.Exception u)
+            {
+                MessageBox.Show(u.Message, StringResources.StringTable.eTbf2I3q0a(2970));
+            }
+        }
+
+        private void LoadPyFiles()
+        {
+            lock (refreshLock)
+            {
+                string u = this.cbPyFile.Text;
+                this.cbPyFile.Items.Clear();
+                string[] v = Directory.GetFiles(PythonActivity.pFUq6xqdmu, StringResources.StringTable.eTbf2I3q0a(3616));
+                for (int w = 0; w < v.Length; w++)
+                {
+                    var x = v[w];
+                    this.cbPyFile.Items.Add(Path.GetFileName(x));
+                }
+                this.cbPyFile.Text = u;
+                if (string.IsNullOrEmpty(this.cbPyFile.Text))
+                {
+                    if (this.cbPyFile.Items.Count > 0)
+                    {
+                        this.cbPyFile.SelectedIndex = 0;
+                    }
+                }
+            }
+        }
+
+        private void RefreshPyFiles()
+        {
+            if (!this.IsDisposed)
+            {
+                if (!this.Disposing)
+                {
+                    this.Invoke(new EventHandler(this.OnRefreshInvoked));
+                    return;
+                }
+            }
+        }
+
+        private void OnOpenFolderClicked(object f, LinkLabelLinkClickedEventArgs o)
+        {
+            Process.Start(PythonActivity.pFUq6xqdmu);
+        }
+
+        private void OnEditFileClicked(object f, LinkLabelLinkClickedEventArgs o)
+        {
+            var v = PythonActivity.pFUq6xqdmu + cbPyFile.Text;
+            if (!File.Exists(v))
+            {
+                return;
+            }
+            System.Diagnostics.Process.Start(v);
+        }
+
+        protected override void Dispose(bool f)
+        {
+            if (f && this.components != null)
+            {
+                this.components.Dispose();
+            }
+            base.Dispose(f);
+        }
+
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PythonActivityEditor));
+            this.lblVariables = new System.Windows.Forms.Label();
+            this.selectVarNames = new litsdk.SelectMultVarName();
+            this.lblPyFile = new System.Windows.Forms.Label();
+            this.lblPythonPathCaption = new System.Windows.Forms.Label();
+            this.lblPythonPath = new System.Windows.Forms.Label();
+            this.llNewFile = new System.Windows.Forms.LinkLabel();
+            this.lblDescription = new System.Windows.Forms.Label();
+            this.llHelp = new System.Windows.Forms.LinkLabel();
+            this.btnTest = new System.Windows.Forms.Button();
+            this.cbPyFile = new System.Windows.Forms.ComboBox();
+            this.llOpenFolder = new System.Windows.Forms.LinkLabel();
+            ((System.ComponentModel.ISupportInitialize)this.scActivityUI).BeginInit();
+            this.scActivityUI.Panel1.SuspendLayout();
+            this.scActivityUI.Panel2.SuspendLayout();
+            this.scActivityUI.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // scActivityUI.Panel1
+            // 
+            this.scActivityUI.Panel1.Controls.Add(this.llOpenFolder);
+            this.scActivityUI.Panel1.Controls.Add(this.cbPyFile);
+            this.scActivityUI.Panel1.Controls.Add(this.btnTest);
+            this.scActivityUI.Panel1.Controls.Add(this.llHelp);
+            this.scActivityUI.Panel1.Controls.Add(this.llNewFile);
+            this.scActivityUI.Panel1.Controls.Add(this.selectVarNames);
+            this.scActivityUI.Panel1.Controls.Add(this.lblPythonPath);
+            this.scActivityUI.Panel1.Controls.Add(this.lblDescription);
+            this.scActivityUI.Panel1.Controls.Add(this.lblPythonPathCaption);
+            this.scActivityUI.Panel1.Controls.Add(this.lblPyFile);
+            this.scActivityUI.Panel1.Controls.Add(this.lblVariables);
+            // 
+            // lblVariables
+            // 
+            this.lblVariables.AutoSize = true;
+            this.lblVariables.Location = new System.Drawing.Point(33, 14);
+            this.lblVariables.Name = StringResources.StringTable.eTbf2I3q0a(1382);
+            this.lblVariables.Size = new System.Drawing.Size(77, 12);
+            this.lblVariables.TabIndex = 0;
+            this.lblVariables.Text = StringResources.StringTable.eTbf2I3q0a(2982);
+            // 
+            // selectVarNames
+            // 
+            this.selectVarNames.Location = new System.Drawing.Point(116, 9);
+            this.selectVarNames.Name = StringResources.StringTable.eTbf2I3q0a(2998);
+            this.selectVarNames.Size = new System.Drawing.Size(307, 23);
+            this.selectVarNames.TabIndex = 1;
+            this.selectVarNames.VarNames = ((System.Collections.Generic.List<string>)(resources.GetObject(StringResources.StringTable.eTbf2I3q0a(3022))));
+            // 
+            // lblPyFile
+            // 
+            this.lblPyFile.AutoSize = true;
+            this.lblPyFile.Location = new System.Drawing.Point(45, 55);
+            this.lblPyFile.Name = StringResources.StringTable.eTbf2I3q0a(1854);
+            this.lblPyFile.Size = new System.Drawing.Size(65, 12);
+            this.lblPyFile.TabIndex = 0;
+            this.lblPyFile.Text = StringResources.StringTable.eTbf2I3q0a(3660);
+            // 
+            // lblPythonPathCaption
+            // 
+            this.lblPythonPathCaption.AutoSize = true;
+            this.lblPythonPathCaption.Location = new System.Drawing.Point(20, 95);
+            this.lblPythonPathCaption.Name = StringResources.StringTable.eTbf2I3q0a(2146);
+            this.lblPythonPathCaption.Size = new System.Drawing.Size(89, 12);
+            this.lblPythonPathCaption.TabIndex = 0;
+            this.lblPythonPathCaption.Text = StringResources.StringTable.eTbf2I3q0a(3680);
+            // 
+            // lblPythonPath
+            // 
+            this.lblPythonPath.ForeColor = System.Drawing.Color.Green;
+            this.lblPythonPath.Location = new System.Drawing.Point(116, 96);
+            this.lblPythonPath.Name = StringResources.StringTable.eTbf2I3q0a(3100);
+            this.lblPythonPath.Size = new System.Drawing.Size(353, 38);
+            this.lblPythonPath.TabIndex = 0;
+            this.lblPythonPath.Text = StringResources.StringTable.eTbf2I3q0a(3708);
+            // 
+            // llNewFile
+            // 
+            this.llNewFile.AutoSize = true;
+            this.llNewFile.Location = new System.Drawing.Point(474, 54);
+            this.llNewFile.Name = StringResources.StringTable.eTbf2I3q0a(3166);
+            this.llNewFile.Size = new System.Drawing.Size(89, 12);
+            this.llNewFile.TabIndex = 4;
+            this.llNewFile.TabStop = true;
+            this.llNewFile.Text = StringResources.StringTable.eTbf2I3q0a(3760);
+            this.llNewFile.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnNewFileClicked);
+            // 
+            // lblDescription
+            // 
+            this.lblDescription.ForeColor = System.Drawing.Color.Black;
+            this.lblDescription.Location = new System.Drawing.Point(33, 184);
+            this.lblDescription.Name = StringResources.StringTable.eTbf2I3q0a(2174);
+            this.lblDescription.Size = new System.Drawing.Size(531, 39);
+            this.lblDescription.TabIndex = 0;
+            this.lblDescription.Text = StringResources.StringTable.eTbf2I3q0a(3784);
+            // 
+            // llHelp
+            // 
+            this.llHelp.AutoSize = true;
+            this.llHelp.Location = new System.Drawing.Point(475, 94);
+            this.llHelp.Name = StringResources.StringTable.eTbf2I3q0a(3470);
+            this.llHelp.Size = new System.Drawing.Size(77, 12);
+            this.llHelp.TabIndex = 7;
+            this.llHelp.TabStop = true;
+            this.llHelp.Text = StringResources.StringTable.eTbf2I3q0a(3500);
+            this.llHelp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnHelpClicked);
+            // 
+            // btnTest
+            // 
+            this.btnTest.Location = new System.Drawing.Point(116, 145);
+            this.btnTest.Name = StringResources.StringTable.eTbf2I3q0a(3516);
+            this.btnTest.Size = new System.Drawing.Size(75, 23);
+            this.btnTest.TabIndex = 8;
+            this.btnTest.Text = StringResources.StringTable.eTbf2I3q0a(3534);
+            this.btnTest.UseVisualStyleBackColor = true;
+            this.btnTest.Click += new System.EventHandler(this.OnTestClicked);
+            // 
+            // cbPyFile
+            // 
+            this.cbPyFile.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cbPyFile.FormattingEnabled = true;
+            this.cbPyFile.Location = new System.Drawing.Point(118, 51);
+            this.cbPyFile.Name = StringResources.StringTable.eTbf2I3q0a(3546);
+            this.cbPyFile.Size = new System.Drawing.Size(284, 20);
+            this.cbPyFile.TabIndex = 9;
+            // 
+            // llOpenFolder
+            // 
+            this.llOpenFolder.AutoSize = true;
+            this.llOpenFolder.Location = new System.Drawing.Point(416, 55);
+            this.llOpenFolder.Name = StringResources.StringTable.eTbf2I3q0a(3566);
+            this.llOpenFolder.Size = new System.Drawing.Size(53, 12);
+            this.llOpenFolder.TabIndex = 10;
+            this.llOpenFolder.TabStop = true;
+            this.llOpenFolder.Text = StringResources.StringTable.eTbf2I3q0a(3590);
+            this.llOpenFolder.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnOpenFolderClicked);
+            // 
+            // PythonActivityEditor
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Name = StringResources.StringTable.eTbf2I3q0a(4082);
+            this.scActivityUI.Panel1.ResumeLayout(false);
+            this.scActivityUI.Panel1.PerformLayout();
+            this.scActivityUI.Panel2.ResumeLayout(false);
+            this.scActivityUI.Panel2.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)this.scActivityUI).EndInit();
+            this.scActivityUI.ResumeLayout(false);
+            this.ResumeLayout(false);
+        }
+
+        private void UpdateActivity()
+        {
+            SaveToActivity(activity);
+        }
+
+        private void OnRefreshInvoked(object f, EventArgs o)
+        {
+            LoadPyFiles();
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Web;
+using litsdk;
+using System.Security.Cryptography;
+using System.CodeDom.Compiler;
+using Microsoft.CSharp;
+using System.Windows.Forms;
+
+namespace ScriptExecution
+{
+    internal class ScriptRunner
+    {
+        internal static string FindExecutableOnPath(string fileName)
+        {
+            string[] paths = Environment.GetEnvironmentVariable(StringTable.eTbf2I3q0a(0), EnvironmentVariableTarget.Machine).Split(';');
+            for (int i = 0; i < paths.Length; i++)
+            {
+                string candidate = (string)(Path.Combine((string)(paths[i])
+                   , fileName));
+                if (File.Exists(candidate))
+                {
+                    return candidate;
+                }
+            }
+            return "";
+        }
+
+        internal static string RunProcess(string fileName, string workingDirectory, string arguments, ProcessWindowStyle windowStyle, Encoding outputEncoding)
+        {
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(fileName, arguments);
+            process.StartInfo.WindowStyle = windowStyle;
+            process.StartInfo.WorkingDirectory = workingDirectory;
+            process.StartInfo.RedirectStandardInput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.StandardOutputEncoding = outputEncoding;
+            process.Start();
+            string output = process.StandardOutput.ReadToEnd();
+            if (string.IsNullOrEmpty(output))
+            {
+                output = process.StandardError.ReadToEnd();
+            }
+            process.WaitForExit();
+            return output;
+        }        //快捷执行
+
+        public static void Execute(ActivityContext context, string scriptFile, string exePath, List<string> varlist, string exeargs = "")
+        {
+            string encodedJson = "";
+            //转到json
+            List<Variable> varList2 = context.Variables.FindAll(f => varlist.Contains(f.Name));
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            foreach (var item in varList2)
+            {
+                switch (item.VariableType)
+                {
+                    case VariableType.Int:
+                        values.Add(item.Name, item.IntValue);
+                        break;
+                    case VariableType.String:
+                        values.Add(item.Name, item.StrValue);
+                        break;
+                    case VariableType.List:
+                        values.Add(item.Name, item.ListValue ?? new List<string>());
+                        break;
+                    default:
+                        break;
+                }
+            }
+            encodedJson = HttpUtility.UrlEncode(JsonConvert.SerializeObject(values), Encoding.UTF8);
+
+            String tempfile = null;
+            string jsonargs = "";
+            if (exeargs=="")
+            {
+                jsonargs = string.Format(StringTable.eTbf2I3q0a(12)
+                    , scriptFile);
+                if (jsonargs.Length + encodedJson.Length > 30000)
+                {
+                    tempfile = Path.GetTempFileName();
+                    File.WriteAllText(tempfile, encodedJson, new UTF8Encoding(false));
+                    jsonargs += StringTable.eTbf2I3q0a(26) + tempfile + StringTable.eTbf2I3q0a(34);
+                }
+                else
+                {
+                    jsonargs += StringTable.eTbf2I3q0a(26) + encodedJson + StringTable.eTbf2I3q0a(34);
+                }
+            }
+            else
+            {
+                jsonargs = exeargs;
+            }
+            var result = RunProcess(exePath, "", jsonargs, ProcessWindowStyle.Hidden, Encoding.UTF8);
+            Dictionary<string, object> resultValues = new Dictionary<string, object>();
+            try
+            {
+                resultValues = JsonConvert.DeserializeObject<Dictionary<string, object>>(result);
+            }
+            catch
+            {
+                //复制错误信息到剪贴板
+                Clipboard.SetText(StringTable.eTbf2I3q0a(34) + exePath + StringTable.eTbf2I3q0a(40) + jsonargs);
+                throw new Exception(StringTable.eTbf2I3q0a(48) + result + StringTable.eTbf2I3q0a(66) + exePath + StringTable.eTbf2I3q0a(40) + jsonargs);
+            }
+            try
+            {
+                if (tempfile != null && File.Exists(tempfile))
+                {
+                    File.Delete(tempfile);
+                }
+            }
+            catch { }
+            //转为变量
+            foreach (var item in varList2)
+            {
+                if (resultValues.ContainsKey(item.Name))
+                {
+                    switch (item.VariableType)
+                    {
+                        case VariableType.Int:
+                            item.IntValue = Convert.ToInt32(resultValues[item.Name]);
+                            break;
+                        case VariableType.String:
+                            item.StrValue = resultValues[item.Name].ToString();
+                            break;
+                        case VariableType.List:
+                            if (!(resultValues[item.Name] is JArray list)) break;
+                            List<string> list2 = new List<string>();
+                            foreach (var itemList2 in list)
+                            {
+                                list2.Add($"{itemList2}");
+                            }
+                            item.ListValue = list2;
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+        }        //执行代码
+    }
+}
