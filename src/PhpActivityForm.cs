@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using litsdk;
 using litext;
 using litext.Properties;
+using js8J37nKL1421nYksg = litext;
 
 namespace PhpActivityEditor
 {

@@ -8,6 +8,7 @@ namespace PythonActivityUi
     using System.Windows.Forms;
     using litsdk;
     using litext;
+    using StringResources = litext;
 
     internal class PythonActivityEditor : ILitUI
     {
@@ -26,6 +27,26 @@ namespace PythonActivityUi
         private System.Windows.Forms.Button btnTest;
         private System.Windows.Forms.LinkLabel llOpenFolder;
         private System.Windows.Forms.ComboBox cbPyFile;
+
+        public PythonActivityEditor()
+        {
+            this.refreshLock = new object();
+            this.InitializeComponent();
+            this.selectVarNames.ShowVarName(true, true, true, false);
+            this.SaveActivity = new Action(this.UpdateActivity);
+            if (string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp))
+            {
+                PythonActivity.FindPython();
+            }
+            this.llHelp.Visible = string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp);
+            this.LoadPyFiles();
+            this.fileWatcher = new FileSystemWatcher(PythonActivity.pFUq6xqdmu, StringResources.StringTable.eTbf2I3q0a(3616));
+            this.fileWatcher.NotifyFilter = NotifyFilters.FileName;
+            this.fileWatcher.Created += new FileSystemEventHandler(this.OnWatcherCreated);
+            this.fileWatcher.Deleted += new FileSystemEventHandler(this.OnWatcherChanged);
+            this.fileWatcher.Renamed += new RenamedEventHandler(this.OnWatcherRenamed);
+            this.fileWatcher.EnableRaisingEvents = true;
+        }
 
         private void OnWatcherRenamed(object f, RenamedEventArgs o)
         {

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web;
 using litsdk;
+using litext;
 using System.Security.Cryptography;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
@@ -18,7 +19,7 @@ namespace ScriptExecution
     {
         internal static string FindExecutableOnPath(string fileName)
         {
-            string[] paths = Environment.GetEnvironmentVariable(StringTable.eTbf2I3q0a(0), EnvironmentVariableTarget.Machine).Split(';');
+            string[] paths = (Environment.GetEnvironmentVariable(StringTable.eTbf2I3q0a(0), EnvironmentVariableTarget.Machine) ?? Environment.GetEnvironmentVariable(StringTable.eTbf2I3q0a(0))).Split(Path.PathSeparator);
             for (int i = 0; i < paths.Length; i++)
             {
                 string candidate = (string)(Path.Combine((string)(paths[i])

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+
+namespace litext
+{
+    //插件的字符串表
+    internal static class StringTable
+    {
+        private static readonly Dictionary<int, string> strings = new Dictionary<int, string>
+        {
+            { 0, "PATH" },
+            { 12, "\"{0}\"" },
+            { 26, " \"" },
+            { 34, "\"" },
+            { 40, "\" " },
+            { 48, "脚本输出错误：" },
+            { 66, "\r\n已复制到剪贴板的命令行：\"" },
+            { 122, "-" },
+            { 128, "C" },
+            { 134, "System.dll" },
+            { 158, "Microsoft.CSharp.dll" },
+            { 202, "System.Xml.dll" },
+            { 234, "System.Core.dll" },
+            { 268, "System.Drawing.dll" },
+            { 308, "System.Windows.Forms.dll" },
+            { 360, "System.Web.Extensions.dll" },
+            { 414, "System.Data.dll" },
+            { 460, "System.Configuration.dll" },
+            { 512, "System.Web.dll" },
+            { 544, "Newtonsoft.Json.dll" },
+            { 586, "litsdk.dll" },
+            { 610, "litext.dll" },
+            { 636, "编译错误：" },
+            { 650, "\r\n" },
+            { 658, "litext.CSharpScript." },
+            { 702, "Execute" },
+            { 720, "C#代码执行完毕" },
+            { 740, "C#代码不能为空" },
+            { 760, "using System;" },
+            { 790, "using System.Collections.Generic;" },
+            { 860, "using System.Linq;" },
+            { 900, "using System.Text;" },
+            { 950, "using System.Threading.Tasks;" },
+            { 1012, "using litsdk;" },
+            { 1042, "using System.IO;" },
+            { 1074, "namespace litext.CSharpScript" },
+            { 1136, "{" },
+            { 1142, "    public class " },
+            { 1180, "    {" },
+            { 1194, "        public void Execute(ActivityContext context)" },
+            { 1302, "        {" },
+            { 1324, "        }" },
+            { 1346, "    }" },
+            { 1360, "}" },
+            { 1366, "执行C#代码" },
+            { 1382, "lblVariables" },
+            { 1854, "lblPyFile" },
+            { 2146, "lblPythonPathCaption" },
+            { 2174, "lblDescription" },
+            { 2384, "提示" },
+            { 2754, "https://www.python.org/downloads/" },
+            { 2922, "运行成功" },
+            { 2970, "运行出错" },
+            { 2982, "传入变量：" },
+            { 2998, "selectVarNames" },
+            { 3022, "selectVarNames.VarNames" },
+            { 3064, "PHP文件" },
+            { 3078, "PHP解释器路径：" },
+            { 3100, "lblPythonPath" },
+            { 3120, "未找到PHP解释器，请安装PHP并加入PATH" },
+            { 3166, "llNewFile" },
+            { 3200, "新建PHP文件" },
+            { 3218, "所选变量以URL编码的JSON作为第一个参数（$argv[1]）传给脚本，过长时改为保存这段JSON的临时文件路径；脚本把变量以JSON输出，即写回流程变量。" },
+            { 3470, "llHelp" },
+            { 3500, "获取解释器" },
+            { 3516, "btnTest" },
+            { 3534, "测试运行" },
+            { 3546, "cbPyFile" },
+            { 3566, "llOpenFolder" },
+            { 3590, "打开目录" },
+            { 3616, "*.py" },
+            { 3628, "python files (*.py)|*.py" },
+            { 3650, ".py" },
+            { 3660, "Python文件" },
+            { 3680, "Python解释器路径：" },
+            { 3708, "未找到Python解释器，请安装Python并加入PATH" },
+            { 3760, "新建Python文件" },
+            { 3784, "所选变量以URL编码的JSON作为第一个参数（sys.argv[1]）传给脚本，过长时改为保存这段JSON的临时文件路径；脚本把变量以JSON打印出来，即写回流程变量。" },
+            { 4082, "PythonActivityEditor" }
+        };
+
+        internal static string eTbf2I3q0a(int id)
+        {
+            return strings[id];
+        }
+    }
+}

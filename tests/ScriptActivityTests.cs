@@ -1,0 +1,97 @@
+using litext.Properties;
+using litsdk;
+using PythonActivityUi;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace litext.Tests
+{
+    public class ScriptActivityTests
+    {
+        //用模板新建脚本，把标出的位置换成 code
+        private static string FromTemplate(string dir, string file, string template, string code)
+        {
+            string marker = template.Split('\n').First(f => f.Contains("在这里编写代码"));
+            File.WriteAllText(dir + file, template.Replace(marker, code), Encoding.UTF8);
+            return file;
+        }
+
+        //短的变量放在参数里，长的经临时文件传递
+        private static void AssertChangesIntStringAndList(Action<ActivityContext> execute)
+        {
+            foreach (string text in new[] { "中文 a&b+c", new string('x', 31000) })
+            {
+                ActivityContext context = new ActivityContext
+                {
+                    Variables =
+                    {
+                        new Variable { Name = "n", VariableType = VariableType.Int, IntValue = 5 },
+                        new Variable { Name = "s", VariableType = VariableType.String, StrValue = text },
+                        new Variable { Name = "l", VariableType = VariableType.List, ListValue = { "a", "b" } }
+                    }
+                };
+                execute(context);
+                Assert.Equal(6, context.Variables[0].IntValue);
+                Assert.Equal(text + "!", context.Variables[1].StrValue);
+                Assert.Equal(new[] { "a", "b", "c" }, context.Variables[2].ListValue);
+            }
+        }
+
+        [Fact]
+        public void Php_ScriptFromTemplate_ChangesIntStringAndList()
+        {
+            PHPActivity activity = new PHPActivity { VarList = { "n", "s", "l" } };
+            activity.PhpFile = FromTemplate(PHPActivity.PHPDir, "test_change.php", Resource.PhpText, "$variables['n'] += 1; $variables['s'] .= '!'; $variables['l'][] = 'c';");
+            AssertChangesIntStringAndList(context =>
+            {
+                activity.Validate(context);
+                activity.Execute(context);
+            });
+        }
+
+        [Fact]
+        public void Php_OutputThatIsNotJson_ThrowsWithTheOutput()
+        {
+            File.WriteAllText(PHPActivity.PHPDir + "test_bad.php", "<?php echo 'no json here';");
+            Exception ex = Assert.Throws<Exception>(() => new PHPActivity { PhpFile = "test_bad.php" }.Execute(new ActivityContext()));
+            Assert.Contains("no json here", ex.Message);
+        }
+
+        [Fact]
+        public void Php_ValidateWithoutFile_Throws()
+        {
+            Exception ex = Assert.Throws<Exception>(() => new PHPActivity().Validate(new ActivityContext()));
+            Assert.Equal("请选择PHP文件", ex.Message);
+        }
+
+        [Fact]
+        public void Python_ScriptFromTemplate_ChangesIntStringAndList()
+        {
+            PythonActivity activity = new PythonActivity { VarList = { "n", "s", "l" } };
+            activity.PyFile = FromTemplate(PythonActivity.pFUq6xqdmu, "test_change.py", Resource.python, "variables['n'] += 1; variables['s'] += '!'; variables['l'].append('c')");
+            AssertChangesIntStringAndList(context =>
+            {
+                activity.Validate(context);
+                activity.Execute(context);
+            });
+        }
+
+        [Fact]
+        public void PythonEditor_KeepsFileVariablesAndName()
+        {
+            File.WriteAllText(PythonActivity.pFUq6xqdmu + "test_editor.py", "");
+            PythonActivity activity = new PythonActivity { PyFile = "test_editor.py", VarList = { "n", "l" }, Name = "py" };
+            using (PythonActivityEditor editor = new PythonActivityEditor())
+            {
+                editor.SetActivity(activity);
+                editor.SaveActivity();
+            }
+            Assert.Equal("test_editor.py", activity.PyFile);
+            Assert.Equal(new[] { "n", "l" }, activity.VarList);
+            Assert.Equal("py", activity.Name);
+        }
+    }
+}
