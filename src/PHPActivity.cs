@@ -3,7 +3,6 @@ using PhpActivityEditor;
 using ScriptExecution;
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace litext
 {
@@ -32,15 +31,7 @@ namespace litext
         }
 
         //宿主目录下的PHP脚本目录，没有就创建
-        public static string PHPDir
-        {
-            get
-            {
-                string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "php") + Path.DirectorySeparatorChar;
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
+        public static string PHPDir => ScriptRunner.ScriptDir("php");
 
         public override string Name
         {

@@ -3,7 +3,6 @@ using PythonActivityUi;
 using ScriptExecution;
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace litext
 {
@@ -32,15 +31,7 @@ namespace litext
         }
 
         //宿主目录下的Python脚本目录，没有就创建
-        public static string pFUq6xqdmu
-        {
-            get
-            {
-                string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "python") + Path.DirectorySeparatorChar;
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
+        public static string pFUq6xqdmu => ScriptRunner.ScriptDir("python");
 
         public override string Name
         {

@@ -32,6 +32,14 @@ namespace ScriptExecution
             return "";
         }
 
+        //宿主目录下的脚本目录，没有就创建，以目录分隔符结尾
+        internal static string ScriptDir(string folder)
+        {
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
         internal static string RunProcess(string fileName, string workingDirectory, string arguments, ProcessWindowStyle windowStyle, Encoding outputEncoding)
         {
             Process process = new Process();
