@@ -143,7 +143,7 @@ namespace PhpActivityEditor
 			{
 				return;
 			}
-			if (!base.Disposing)
+			if (!base.Disposing && base.IsHandleCreated)
 			{
 				base.Invoke(new EventHandler(this.OnRefreshInvoke));
 				return;

@@ -2,6 +2,9 @@ using IniActivityPlugin;
 using litsdk;
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace litext.Tests
@@ -76,6 +79,9 @@ namespace litext.Tests
             using (IniSettingsPanel panel = new IniSettingsPanel())
             {
                 panel.SetActivity(activity);
+                //“自动选择文件”只弹出变量菜单，不改文件路径
+                LinkLabel link = panel.scActivityUI.Panel1.Controls.OfType<LinkLabel>().Single(f => f.Text == "自动选择文件");
+                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
                 panel.SaveActivity();
             }
             Assert.Equal("ini", activity.Name);

@@ -5,6 +5,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 namespace litext.Tests
@@ -19,7 +22,7 @@ namespace litext.Tests
             return file;
         }
 
-        //短的变量放在参数里，长的经临时文件传递
+        //短的变量放在参数里，长的经临时文件传递；脚本在等待结束时不能卡住
         private static void AssertChangesIntStringAndList(Action<ActivityContext> execute)
         {
             foreach (string text in new[] { "中文 a&b+c", new string('x', 31000) })
@@ -33,7 +36,7 @@ namespace litext.Tests
                         new Variable { Name = "l", VariableType = VariableType.List, ListValue = { "a", "b" } }
                     }
                 };
-                execute(context);
+                Assert.True(Task.Run(() => execute(context)).Wait(60000), "脚本运行没有结束");
                 Assert.Equal(6, context.Variables[0].IntValue);
                 Assert.Equal(text + "!", context.Variables[1].StrValue);
                 Assert.Equal(new[] { "a", "b", "c" }, context.Variables[2].ListValue);
@@ -71,7 +74,7 @@ namespace litext.Tests
         public void Python_ScriptFromTemplate_ChangesIntStringAndList()
         {
             PythonActivity activity = new PythonActivity { VarList = { "n", "s", "l" } };
-            activity.PyFile = FromTemplate(PythonActivity.pFUq6xqdmu, "test_change.py", Resource.python, "variables['n'] += 1; variables['s'] += '!'; variables['l'].append('c')");
+            activity.PyFile = FromTemplate(PythonActivity.pFUq6xqdmu, "test_change.py", Resource.python, "sys.stderr.write('x' * 100000); variables['n'] += 1; variables['s'] += '!'; variables['l'].append('c')");
             AssertChangesIntStringAndList(context =>
             {
                 activity.Validate(context);
@@ -82,10 +85,25 @@ namespace litext.Tests
         [Fact]
         public void PythonEditor_KeepsFileVariablesAndName()
         {
-            File.WriteAllText(PythonActivity.pFUq6xqdmu + "test_editor.py", "");
+            string dir = PythonActivity.pFUq6xqdmu;
+            File.WriteAllText(dir + "test_editor.py", "");
+            File.Delete(dir + "test_editor2.py");
+            File.Delete(dir + "test_editor3.py");
             PythonActivity activity = new PythonActivity { PyFile = "test_editor.py", VarList = { "n", "l" }, Name = "py" };
             using (PythonActivityEditor editor = new PythonActivityEditor())
             {
+                //界面还没有句柄时新建脚本，监视线程不能出错，之后新建的脚本仍进入列表
+                File.WriteAllText(dir + "test_editor2.py", "");
+                Thread.Sleep(1000);
+                IntPtr handle = editor.Handle;
+                File.WriteAllText(dir + "test_editor3.py", "");
+                ComboBox files = editor.scActivityUI.Panel1.Controls.OfType<ComboBox>().Single();
+                for (int i = 0; i < 100 && !files.Items.Contains("test_editor3.py"); i++)
+                {
+                    Thread.Sleep(50);
+                    Application.DoEvents();
+                }
+                Assert.Contains("test_editor3.py", files.Items.Cast<string>());
                 editor.SetActivity(activity);
                 editor.SaveActivity();
             }

@@ -150,7 +150,7 @@ namespace PythonActivityUi
         {
             if (!this.IsDisposed)
             {
-                if (!this.Disposing)
+                if (!this.Disposing && this.IsHandleCreated)
                 {
                     this.Invoke(new EventHandler(this.OnRefreshInvoked));
                     return;

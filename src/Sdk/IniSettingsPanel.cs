@@ -76,7 +76,7 @@ namespace IniActivityPlugin
         void TbInsertVarName_VarNameInserted(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // 将变量名插入到INI/配置文件名
-            InsertVarName.InsertTextBox(tbIniFile, lblAutoChoiceIniFile.Text);
+            tbInsertVarName.ShowMenu();
         }
 
         // 添加按钮UI

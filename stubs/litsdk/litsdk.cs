@@ -270,14 +270,15 @@ namespace litsdk
         }
 
         //在光标处插入文本
-        public static void InsertTextBox(TextBox textBox, string text)
+        private static void InsertTextBox(TextBox textBox, string text)
         {
             int start = textBox.SelectionStart;
             textBox.Text = textBox.Text.Insert(start, text);
             textBox.SelectionStart = start + text.Length;
         }
 
-        private void ShowMenu()
+        //弹出变量菜单，所选变量的引用插入文本框
+        public void ShowMenu()
         {
             menu.Items.Clear();
             foreach (string name in API.OfferedVarNames(types[0], types[1], types[2]))

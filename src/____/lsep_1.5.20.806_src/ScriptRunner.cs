@@ -53,10 +53,11 @@ namespace ScriptExecution
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.StandardOutputEncoding = outputEncoding;
             process.Start();
+            var error = process.StandardError.ReadToEndAsync();
             string output = process.StandardOutput.ReadToEnd();
             if (string.IsNullOrEmpty(output))
             {
-                output = process.StandardError.ReadToEnd();
+                output = error.Result;
             }
             process.WaitForExit();
             return output;
