@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using litsdk;
 using litext;
 using litext.Properties;
-using js8J37nKL1421nYksg = litext;
 
 namespace PhpActivityEditor
 {
@@ -296,7 +295,7 @@ namespace PhpActivityEditor
 
 		private static string GetResourceString(int id)
 		{
-			return js8J37nKL1421nYksg.StringTable.eTbf2I3q0a(id);
+			return StringTable.Get(id);
 		}
 	}
 }

@@ -88,7 +88,7 @@ namespace litext
             { 4082, "PythonActivityEditor" }
         };
 
-        internal static string eTbf2I3q0a(int id)
+        internal static string Get(int id)
         {
             return strings[id];
         }

@@ -32,14 +32,14 @@ namespace litext.Tests
         public void Validate_EmptyCode_Throws()
         {
             Exception ex = Assert.Throws<Exception>(() => new CSharpActivity().Validate(new ActivityContext()));
-            Assert.Equal(StringTable.eTbf2I3q0a(740), ex.Message);
+            Assert.Equal(StringTable.Get(740), ex.Message);
         }
 
         [Fact]
         public void Execute_CodeThatDoesNotCompile_ThrowsTheCompilerError()
         {
             Exception ex = Assert.Throws<Exception>(() => new CSharpActivity { Code = "int x = \"text\";" }.Execute(new ActivityContext()));
-            Assert.StartsWith(StringTable.eTbf2I3q0a(636), ex.Message);
+            Assert.StartsWith(StringTable.Get(636), ex.Message);
             Assert.Contains("string", ex.Message);
         }
     }

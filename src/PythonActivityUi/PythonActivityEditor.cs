@@ -8,7 +8,6 @@ namespace PythonActivityUi
     using System.Windows.Forms;
     using litsdk;
     using litext;
-    using StringResources = litext;
 
     internal class PythonActivityEditor : ILitUI
     {
@@ -40,7 +39,7 @@ namespace PythonActivityUi
             }
             this.llHelp.Visible = string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp);
             this.LoadPyFiles();
-            this.fileWatcher = new FileSystemWatcher(PythonActivity.pFUq6xqdmu, StringResources.StringTable.eTbf2I3q0a(3616));
+            this.fileWatcher = new FileSystemWatcher(PythonActivity.pFUq6xqdmu, StringTable.Get(3616));
             this.fileWatcher.NotifyFilter = NotifyFilters.FileName;
             this.fileWatcher.Created += new FileSystemEventHandler(this.OnWatcherCreated);
             this.fileWatcher.Deleted += new FileSystemEventHandler(this.OnWatcherChanged);
@@ -90,15 +89,15 @@ namespace PythonActivityUi
 
         private void OnHelpClicked(object f, LinkLabelLinkClickedEventArgs o)
         {
-            Process.Start(StringResources.StringTable.eTbf2I3q0a(2754));
+            Process.Start(StringTable.Get(2754));
         }
 
         private void OnNewFileClicked(object f, System.Windows.Forms.LinkLabelLinkClickedEventArgs o)
         {
             SaveFileDialog v = new SaveFileDialog();
-            v.Filter = StringResources.StringTable.eTbf2I3q0a(3628);
+            v.Filter = StringTable.Get(3628);
             v.InitialDirectory = PythonActivity.pFUq6xqdmu;
-            v.DefaultExt = StringResources.StringTable.eTbf2I3q0a(3650);
+            v.DefaultExt = StringTable.Get(3650);
             if (v.ShowDialog() != DialogResult.OK)
             {
                 return;
@@ -115,11 +114,11 @@ namespace PythonActivityUi
             {
                 v.Validate(w);
                 v.TestExecute(w);
-                MessageBox.Show(StringResources.StringTable.eTbf2I3q0a(2922), StringResources.StringTable.eTbf2I3q0a(2384));
+                MessageBox.Show(StringTable.Get(2922), StringTable.Get(2384));
             }
             catch (System.Exception u)
             {
-                MessageBox.Show(u.Message, StringResources.StringTable.eTbf2I3q0a(2970));
+                MessageBox.Show(u.Message, StringTable.Get(2970));
             }
         }
 
@@ -129,7 +128,7 @@ namespace PythonActivityUi
             {
                 string u = this.cbPyFile.Text;
                 this.cbPyFile.Items.Clear();
-                string[] v = Directory.GetFiles(PythonActivity.pFUq6xqdmu, StringResources.StringTable.eTbf2I3q0a(3616));
+                string[] v = Directory.GetFiles(PythonActivity.pFUq6xqdmu, StringTable.Get(3616));
                 for (int w = 0; w < v.Length; w++)
                 {
                     var x = v[w];
@@ -220,84 +219,84 @@ namespace PythonActivityUi
             // 
             this.lblVariables.AutoSize = true;
             this.lblVariables.Location = new System.Drawing.Point(33, 14);
-            this.lblVariables.Name = StringResources.StringTable.eTbf2I3q0a(1382);
+            this.lblVariables.Name = StringTable.Get(1382);
             this.lblVariables.Size = new System.Drawing.Size(77, 12);
             this.lblVariables.TabIndex = 0;
-            this.lblVariables.Text = StringResources.StringTable.eTbf2I3q0a(2982);
+            this.lblVariables.Text = StringTable.Get(2982);
             // 
             // selectVarNames
             // 
             this.selectVarNames.Location = new System.Drawing.Point(116, 9);
-            this.selectVarNames.Name = StringResources.StringTable.eTbf2I3q0a(2998);
+            this.selectVarNames.Name = StringTable.Get(2998);
             this.selectVarNames.Size = new System.Drawing.Size(307, 23);
             this.selectVarNames.TabIndex = 1;
-            this.selectVarNames.VarNames = ((System.Collections.Generic.List<string>)(resources.GetObject(StringResources.StringTable.eTbf2I3q0a(3022))));
+            this.selectVarNames.VarNames = ((System.Collections.Generic.List<string>)(resources.GetObject(StringTable.Get(3022))));
             // 
             // lblPyFile
             // 
             this.lblPyFile.AutoSize = true;
             this.lblPyFile.Location = new System.Drawing.Point(45, 55);
-            this.lblPyFile.Name = StringResources.StringTable.eTbf2I3q0a(1854);
+            this.lblPyFile.Name = StringTable.Get(1854);
             this.lblPyFile.Size = new System.Drawing.Size(65, 12);
             this.lblPyFile.TabIndex = 0;
-            this.lblPyFile.Text = StringResources.StringTable.eTbf2I3q0a(3660);
+            this.lblPyFile.Text = StringTable.Get(3660);
             // 
             // lblPythonPathCaption
             // 
             this.lblPythonPathCaption.AutoSize = true;
             this.lblPythonPathCaption.Location = new System.Drawing.Point(20, 95);
-            this.lblPythonPathCaption.Name = StringResources.StringTable.eTbf2I3q0a(2146);
+            this.lblPythonPathCaption.Name = StringTable.Get(2146);
             this.lblPythonPathCaption.Size = new System.Drawing.Size(89, 12);
             this.lblPythonPathCaption.TabIndex = 0;
-            this.lblPythonPathCaption.Text = StringResources.StringTable.eTbf2I3q0a(3680);
+            this.lblPythonPathCaption.Text = StringTable.Get(3680);
             // 
             // lblPythonPath
             // 
             this.lblPythonPath.ForeColor = System.Drawing.Color.Green;
             this.lblPythonPath.Location = new System.Drawing.Point(116, 96);
-            this.lblPythonPath.Name = StringResources.StringTable.eTbf2I3q0a(3100);
+            this.lblPythonPath.Name = StringTable.Get(3100);
             this.lblPythonPath.Size = new System.Drawing.Size(353, 38);
             this.lblPythonPath.TabIndex = 0;
-            this.lblPythonPath.Text = StringResources.StringTable.eTbf2I3q0a(3708);
+            this.lblPythonPath.Text = StringTable.Get(3708);
             // 
             // llNewFile
             // 
             this.llNewFile.AutoSize = true;
             this.llNewFile.Location = new System.Drawing.Point(474, 54);
-            this.llNewFile.Name = StringResources.StringTable.eTbf2I3q0a(3166);
+            this.llNewFile.Name = StringTable.Get(3166);
             this.llNewFile.Size = new System.Drawing.Size(89, 12);
             this.llNewFile.TabIndex = 4;
             this.llNewFile.TabStop = true;
-            this.llNewFile.Text = StringResources.StringTable.eTbf2I3q0a(3760);
+            this.llNewFile.Text = StringTable.Get(3760);
             this.llNewFile.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnNewFileClicked);
             // 
             // lblDescription
             // 
             this.lblDescription.ForeColor = System.Drawing.Color.Black;
             this.lblDescription.Location = new System.Drawing.Point(33, 184);
-            this.lblDescription.Name = StringResources.StringTable.eTbf2I3q0a(2174);
+            this.lblDescription.Name = StringTable.Get(2174);
             this.lblDescription.Size = new System.Drawing.Size(531, 39);
             this.lblDescription.TabIndex = 0;
-            this.lblDescription.Text = StringResources.StringTable.eTbf2I3q0a(3784);
+            this.lblDescription.Text = StringTable.Get(3784);
             // 
             // llHelp
             // 
             this.llHelp.AutoSize = true;
             this.llHelp.Location = new System.Drawing.Point(475, 94);
-            this.llHelp.Name = StringResources.StringTable.eTbf2I3q0a(3470);
+            this.llHelp.Name = StringTable.Get(3470);
             this.llHelp.Size = new System.Drawing.Size(77, 12);
             this.llHelp.TabIndex = 7;
             this.llHelp.TabStop = true;
-            this.llHelp.Text = StringResources.StringTable.eTbf2I3q0a(3500);
+            this.llHelp.Text = StringTable.Get(3500);
             this.llHelp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnHelpClicked);
             // 
             // btnTest
             // 
             this.btnTest.Location = new System.Drawing.Point(116, 145);
-            this.btnTest.Name = StringResources.StringTable.eTbf2I3q0a(3516);
+            this.btnTest.Name = StringTable.Get(3516);
             this.btnTest.Size = new System.Drawing.Size(75, 23);
             this.btnTest.TabIndex = 8;
-            this.btnTest.Text = StringResources.StringTable.eTbf2I3q0a(3534);
+            this.btnTest.Text = StringTable.Get(3534);
             this.btnTest.UseVisualStyleBackColor = true;
             this.btnTest.Click += new System.EventHandler(this.OnTestClicked);
             // 
@@ -306,7 +305,7 @@ namespace PythonActivityUi
             this.cbPyFile.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cbPyFile.FormattingEnabled = true;
             this.cbPyFile.Location = new System.Drawing.Point(118, 51);
-            this.cbPyFile.Name = StringResources.StringTable.eTbf2I3q0a(3546);
+            this.cbPyFile.Name = StringTable.Get(3546);
             this.cbPyFile.Size = new System.Drawing.Size(284, 20);
             this.cbPyFile.TabIndex = 9;
             // 
@@ -314,18 +313,18 @@ namespace PythonActivityUi
             // 
             this.llOpenFolder.AutoSize = true;
             this.llOpenFolder.Location = new System.Drawing.Point(416, 55);
-            this.llOpenFolder.Name = StringResources.StringTable.eTbf2I3q0a(3566);
+            this.llOpenFolder.Name = StringTable.Get(3566);
             this.llOpenFolder.Size = new System.Drawing.Size(53, 12);
             this.llOpenFolder.TabIndex = 10;
             this.llOpenFolder.TabStop = true;
-            this.llOpenFolder.Text = StringResources.StringTable.eTbf2I3q0a(3590);
+            this.llOpenFolder.Text = StringTable.Get(3590);
             this.llOpenFolder.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnOpenFolderClicked);
             // 
             // PythonActivityEditor
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Name = StringResources.StringTable.eTbf2I3q0a(4082);
+            this.Name = StringTable.Get(4082);
             this.scActivityUI.Panel1.ResumeLayout(false);
             this.scActivityUI.Panel1.PerformLayout();
             this.scActivityUI.Panel2.ResumeLayout(false);

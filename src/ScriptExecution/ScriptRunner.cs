@@ -19,7 +19,7 @@ namespace ScriptExecution
     {
         internal static string FindExecutableOnPath(string fileName)
         {
-            string[] paths = (Environment.GetEnvironmentVariable(StringTable.eTbf2I3q0a(0), EnvironmentVariableTarget.Machine) ?? Environment.GetEnvironmentVariable(StringTable.eTbf2I3q0a(0))).Split(Path.PathSeparator);
+            string[] paths = (Environment.GetEnvironmentVariable(StringTable.Get(0), EnvironmentVariableTarget.Machine) ?? Environment.GetEnvironmentVariable(StringTable.Get(0))).Split(Path.PathSeparator);
             for (int i = 0; i < paths.Length; i++)
             {
                 string candidate = (string)(Path.Combine((string)(paths[i])
@@ -92,17 +92,17 @@ namespace ScriptExecution
             string jsonargs = "";
             if (exeargs=="")
             {
-                jsonargs = string.Format(StringTable.eTbf2I3q0a(12)
+                jsonargs = string.Format(StringTable.Get(12)
                     , scriptFile);
                 if (jsonargs.Length + encodedJson.Length > 30000)
                 {
                     tempfile = Path.GetTempFileName();
                     File.WriteAllText(tempfile, encodedJson, new UTF8Encoding(false));
-                    jsonargs += StringTable.eTbf2I3q0a(26) + tempfile + StringTable.eTbf2I3q0a(34);
+                    jsonargs += StringTable.Get(26) + tempfile + StringTable.Get(34);
                 }
                 else
                 {
-                    jsonargs += StringTable.eTbf2I3q0a(26) + encodedJson + StringTable.eTbf2I3q0a(34);
+                    jsonargs += StringTable.Get(26) + encodedJson + StringTable.Get(34);
                 }
             }
             else
@@ -118,8 +118,8 @@ namespace ScriptExecution
             catch
             {
                 //复制错误信息到剪贴板
-                Clipboard.SetText(StringTable.eTbf2I3q0a(34) + exePath + StringTable.eTbf2I3q0a(40) + jsonargs);
-                throw new Exception(StringTable.eTbf2I3q0a(48) + result + StringTable.eTbf2I3q0a(66) + exePath + StringTable.eTbf2I3q0a(40) + jsonargs);
+                Clipboard.SetText(StringTable.Get(34) + exePath + StringTable.Get(40) + jsonargs);
+                throw new Exception(StringTable.Get(48) + result + StringTable.Get(66) + exePath + StringTable.Get(40) + jsonargs);
             }
             try
             {
