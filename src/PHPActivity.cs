@@ -10,7 +10,7 @@ namespace litext
     public class PHPActivity : ProcessActivity
     {
         //PHP解释器路径，没找到时为空
-        public static string iwfqrSn2Zt;
+        public static string PhpPath;
 
         private string name;
 
@@ -20,7 +20,7 @@ namespace litext
 
         static PHPActivity()
         {
-            DAlqyE7YHt();
+            FindPhp();
         }
 
         public PHPActivity()
@@ -48,14 +48,14 @@ namespace litext
         public override ActivityGroup Group => ActivityGroup.Code;
 
         //在PATH中查找PHP解释器
-        public static void DAlqyE7YHt()
+        public static void FindPhp()
         {
-            iwfqrSn2Zt = ScriptRunner.FindExecutableOnPath(Environment.OSVersion.Platform == PlatformID.Win32NT ? "php.exe" : "php");
+            PhpPath = ScriptRunner.FindExecutableOnPath(Environment.OSVersion.Platform == PlatformID.Win32NT ? "php.exe" : "php");
         }
 
         public override void Execute(ActivityContext context)
         {
-            ScriptRunner.Execute(context, PHPDir + PhpFile, iwfqrSn2Zt, VarList);
+            ScriptRunner.Execute(context, PHPDir + PhpFile, PhpPath, VarList);
         }
 
         public override void ShowConfig()
@@ -65,7 +65,7 @@ namespace litext
 
         public override void Validate(ActivityContext context)
         {
-            if (string.IsNullOrEmpty(iwfqrSn2Zt))
+            if (string.IsNullOrEmpty(PhpPath))
             {
                 throw new Exception("未找到PHP解释器");
             }

@@ -35,11 +35,11 @@ namespace PhpActivityEditor
 			this.InitializeComponent();
 			this.selectVarNames.ShowVarName(true, true, true, false);
 			base.SaveActivity = new Action(this.SaveCurrentActivity);
-			if (string.IsNullOrEmpty(PHPActivity.iwfqrSn2Zt))
+			if (string.IsNullOrEmpty(PHPActivity.PhpPath))
 			{
-				PHPActivity.DAlqyE7YHt();
+				PHPActivity.FindPhp();
 			}
-			this.lnkFindPhp.Visible = string.IsNullOrEmpty(PHPActivity.iwfqrSn2Zt);
+			this.lnkFindPhp.Visible = string.IsNullOrEmpty(PHPActivity.PhpPath);
 			this.LoadPhpFiles();
 			this.watcher = new FileSystemWatcher(PHPActivity.PHPDir, "*.php");
 			this.watcher.NotifyFilter = NotifyFilters.FileName;
@@ -77,11 +77,11 @@ namespace PhpActivityEditor
 			this.tbActivityName.Text = this.activity.Name;
 			this.selectVarNames.VarNames = this.activity.VarList;
 			this.cbbPhpFiles.Text = this.activity.PhpFile;
-			if (string.IsNullOrEmpty(PHPActivity.iwfqrSn2Zt))
+			if (string.IsNullOrEmpty(PHPActivity.PhpPath))
 			{
 				return;
 			}
-			this.lbPhpDir.Text = PHPActivity.iwfqrSn2Zt;
+			this.lbPhpDir.Text = PHPActivity.PhpPath;
 		}
 		private void OnFindPhpClicked(object f, LinkLabelLinkClickedEventArgs o)
 		{

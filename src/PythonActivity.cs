@@ -10,7 +10,7 @@ namespace litext
     public class PythonActivity : ProcessActivity
     {
         //Python解释器路径，没找到时为空
-        public static string pjMq1mbPvp;
+        public static string PythonPath;
 
         private string name;
 
@@ -31,7 +31,7 @@ namespace litext
         }
 
         //宿主目录下的Python脚本目录，没有就创建
-        public static string pFUq6xqdmu => ScriptRunner.ScriptDir("python");
+        public static string PythonDir => ScriptRunner.ScriptDir("python");
 
         public override string Name
         {
@@ -50,12 +50,12 @@ namespace litext
         //在PATH中查找Python解释器
         public static void FindPython()
         {
-            pjMq1mbPvp = ScriptRunner.FindExecutableOnPath(Environment.OSVersion.Platform == PlatformID.Win32NT ? "python.exe" : "python3");
+            PythonPath = ScriptRunner.FindExecutableOnPath(Environment.OSVersion.Platform == PlatformID.Win32NT ? "python.exe" : "python3");
         }
 
         public override void Execute(ActivityContext context)
         {
-            ScriptRunner.Execute(context, pFUq6xqdmu + PyFile, pjMq1mbPvp, VarList);
+            ScriptRunner.Execute(context, PythonDir + PyFile, PythonPath, VarList);
         }
 
         public override void ShowConfig()
@@ -65,7 +65,7 @@ namespace litext
 
         public override void Validate(ActivityContext context)
         {
-            if (string.IsNullOrEmpty(pjMq1mbPvp))
+            if (string.IsNullOrEmpty(PythonPath))
             {
                 throw new Exception("未找到Python解释器");
             }

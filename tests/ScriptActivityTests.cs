@@ -74,7 +74,7 @@ namespace litext.Tests
         public void Python_ScriptFromTemplate_ChangesIntStringAndList()
         {
             PythonActivity activity = new PythonActivity { VarList = { "n", "s", "l" } };
-            activity.PyFile = FromTemplate(PythonActivity.pFUq6xqdmu, "test_change.py", Resource.python, "sys.stderr.write('x' * 100000); variables['n'] += 1; variables['s'] += '!'; variables['l'].append('c')");
+            activity.PyFile = FromTemplate(PythonActivity.PythonDir, "test_change.py", Resource.python, "sys.stderr.write('x' * 100000); variables['n'] += 1; variables['s'] += '!'; variables['l'].append('c')");
             AssertChangesIntStringAndList(context =>
             {
                 activity.Validate(context);
@@ -85,7 +85,7 @@ namespace litext.Tests
         [Fact]
         public void PythonEditor_KeepsFileVariablesAndName()
         {
-            string dir = PythonActivity.pFUq6xqdmu;
+            string dir = PythonActivity.PythonDir;
             File.WriteAllText(dir + "test_editor.py", "");
             File.Delete(dir + "test_editor2.py");
             File.Delete(dir + "test_editor3.py");

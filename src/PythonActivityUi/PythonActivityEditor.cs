@@ -33,13 +33,13 @@ namespace PythonActivityUi
             this.InitializeComponent();
             this.selectVarNames.ShowVarName(true, true, true, false);
             this.SaveActivity = new Action(this.UpdateActivity);
-            if (string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp))
+            if (string.IsNullOrEmpty(PythonActivity.PythonPath))
             {
                 PythonActivity.FindPython();
             }
-            this.llHelp.Visible = string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp);
+            this.llHelp.Visible = string.IsNullOrEmpty(PythonActivity.PythonPath);
             this.LoadPyFiles();
-            this.fileWatcher = new FileSystemWatcher(PythonActivity.pFUq6xqdmu, StringTable.Get(3616));
+            this.fileWatcher = new FileSystemWatcher(PythonActivity.PythonDir, StringTable.Get(3616));
             this.fileWatcher.NotifyFilter = NotifyFilters.FileName;
             this.fileWatcher.Created += new FileSystemEventHandler(this.OnWatcherCreated);
             this.fileWatcher.Deleted += new FileSystemEventHandler(this.OnWatcherChanged);
@@ -80,9 +80,9 @@ namespace PythonActivityUi
             this.activity = f as PythonActivity;
             this.tbActivityName.Text = this.activity.Name;
             this.cbPyFile.Text = this.activity.PyFile;
-            if (!string.IsNullOrEmpty(PythonActivity.pjMq1mbPvp))
+            if (!string.IsNullOrEmpty(PythonActivity.PythonPath))
             {
-                this.lblPythonPath.Text = PythonActivity.pjMq1mbPvp;
+                this.lblPythonPath.Text = PythonActivity.PythonPath;
             }
             this.selectVarNames.VarNames = this.activity.VarList;
         }
@@ -96,7 +96,7 @@ namespace PythonActivityUi
         {
             SaveFileDialog v = new SaveFileDialog();
             v.Filter = StringTable.Get(3628);
-            v.InitialDirectory = PythonActivity.pFUq6xqdmu;
+            v.InitialDirectory = PythonActivity.PythonDir;
             v.DefaultExt = StringTable.Get(3650);
             if (v.ShowDialog() != DialogResult.OK)
             {
@@ -128,7 +128,7 @@ namespace PythonActivityUi
             {
                 string u = this.cbPyFile.Text;
                 this.cbPyFile.Items.Clear();
-                string[] v = Directory.GetFiles(PythonActivity.pFUq6xqdmu, StringTable.Get(3616));
+                string[] v = Directory.GetFiles(PythonActivity.PythonDir, StringTable.Get(3616));
                 for (int w = 0; w < v.Length; w++)
                 {
                     var x = v[w];
@@ -159,12 +159,12 @@ namespace PythonActivityUi
 
         private void OnOpenFolderClicked(object f, LinkLabelLinkClickedEventArgs o)
         {
-            Process.Start(PythonActivity.pFUq6xqdmu);
+            Process.Start(PythonActivity.PythonDir);
         }
 
         private void OnEditFileClicked(object f, LinkLabelLinkClickedEventArgs o)
         {
-            var v = PythonActivity.pFUq6xqdmu + cbPyFile.Text;
+            var v = PythonActivity.PythonDir + cbPyFile.Text;
             if (!File.Exists(v))
             {
                 return;
