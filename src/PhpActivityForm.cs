@@ -45,7 +45,7 @@ namespace PhpActivityEditor
 			this.watcher.NotifyFilter = NotifyFilters.FileName;
 			this.watcher.Created += new FileSystemEventHandler(this.OnPhpFileCreated);
 			this.watcher.Deleted += new FileSystemEventHandler(this.OnPhpFileDeleted);
-			this.watcher.Renamed += delegate(object f, RenamedEventArgs o)
+			this.watcher.Renamed += delegate(object sender, RenamedEventArgs e)
 			{
 				this.watcher.EnableRaisingEvents = false;
 				this.RefreshPhpFiles();
@@ -53,27 +53,27 @@ namespace PhpActivityEditor
 			};
 			this.watcher.EnableRaisingEvents = true;
 		}
-		private void OnPhpFileDeleted(object f, FileSystemEventArgs o)
+		private void OnPhpFileDeleted(object sender, FileSystemEventArgs e)
 		{
 			this.watcher.EnableRaisingEvents = false;
 			this.RefreshPhpFiles();
 			this.watcher.EnableRaisingEvents = true;
 		}
-		private void OnPhpFileCreated(object f, FileSystemEventArgs o)
+		private void OnPhpFileCreated(object sender, FileSystemEventArgs e)
 		{
 			this.watcher.EnableRaisingEvents = false;
 			this.RefreshPhpFiles();
 			this.watcher.EnableRaisingEvents = true;
 		}
-		private void ApplyToActivity(PHPActivity f)
+		private void ApplyToActivity(PHPActivity target)
 		{
-			f.VarList = this.selectVarNames.VarNames;
-			f.Name = this.tbActivityName.Text;
-			f.PhpFile = this.cbbPhpFiles.Text;
+			target.VarList = this.selectVarNames.VarNames;
+			target.Name = this.tbActivityName.Text;
+			target.PhpFile = this.cbbPhpFiles.Text;
 		}
-		public override void SetActivity(Activity f)
+		public override void SetActivity(Activity activity)
 		{
-			this.activity = (f as PHPActivity);
+			this.activity = (activity as PHPActivity);
 			this.tbActivityName.Text = this.activity.Name;
 			this.selectVarNames.VarNames = this.activity.VarList;
 			this.cbbPhpFiles.Text = this.activity.PhpFile;
@@ -83,11 +83,11 @@ namespace PhpActivityEditor
 			}
 			this.lbPhpDir.Text = PHPActivity.PhpPath;
 		}
-		private void OnFindPhpClicked(object f, LinkLabelLinkClickedEventArgs o)
+		private void OnFindPhpClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			Process.Start("https://www.hualigs.cn/");
 		}
-		private void OnCreateFileClicked(object f, LinkLabelLinkClickedEventArgs o)
+		private void OnCreateFileClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			saveFileDialog.Filter = "php files (*.php)|*.php";
@@ -99,15 +99,15 @@ namespace PhpActivityEditor
 			}
 			File.WriteAllText(saveFileDialog.FileName, Resource.PhpText, Encoding.UTF8);
 		}
-		private void OnTestClicked(object f, EventArgs o)
+		private void OnTestClicked(object sender, EventArgs e)
 		{
-			PHPActivity pHPActivity = new PHPActivity();
-			this.ApplyToActivity(pHPActivity);
+			PHPActivity testActivity = new PHPActivity();
+			this.ApplyToActivity(testActivity);
 			ActivityContext activityContext = API.GetDesignActivityContext();
 			try
 			{
-				pHPActivity.Validate(activityContext);
-				pHPActivity.TestExecute(activityContext);
+				testActivity.Validate(activityContext);
+				testActivity.TestExecute(activityContext);
 				MessageBox.Show("Run callback success", GetResourceString(2384));
 			}
 			catch (Exception ex)
@@ -117,19 +117,16 @@ namespace PhpActivityEditor
 		}
 		private void LoadPhpFiles()
 		{
-			object obj = this.syncRoot;
-			lock (obj)
+			lock (this.syncRoot)
 			{
-				string text = this.cbbPhpFiles.Text;
+				string selected = this.cbbPhpFiles.Text;
 				this.cbbPhpFiles.Items.Clear();
 				string[] files = Directory.GetFiles(PHPActivity.PHPDir, "*.php");
-				string[] array = files;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < files.Length; i++)
 				{
-					string text2 = array[i];
-					this.cbbPhpFiles.Items.Add(Path.GetFileName(text2));
+					this.cbbPhpFiles.Items.Add(Path.GetFileName(files[i]));
 				}
-				this.cbbPhpFiles.Text = text;
+				this.cbbPhpFiles.Text = selected;
 				if (string.IsNullOrEmpty(this.cbbPhpFiles.Text) && this.cbbPhpFiles.Items.Count > 0)
 				{
 					this.cbbPhpFiles.SelectedIndex = 0;
@@ -148,26 +145,26 @@ namespace PhpActivityEditor
 				return;
 			}
 		}
-		private void OnOpenDirClicked(object f, LinkLabelLinkClickedEventArgs o)
+		private void OnOpenDirClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			Process.Start(PHPActivity.PHPDir);
 		}
-		private void OnEditFileClicked(object f, LinkLabelLinkClickedEventArgs o)
+		private void OnEditFileClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			string text = PHPActivity.PHPDir + this.cbbPhpFiles.Text;
-			if (!File.Exists(text))
+			string file = PHPActivity.PHPDir + this.cbbPhpFiles.Text;
+			if (!File.Exists(file))
 			{
 				return;
 			}
-			Process.Start(text);
+			Process.Start(file);
 		}
-		protected override void Dispose(bool f)
+		protected override void Dispose(bool disposing)
 		{
-			if (f && this.components != null)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}
-			base.Dispose(f);
+			base.Dispose(disposing);
 		}
 		private void InitializeComponent()
 		{
@@ -288,7 +285,7 @@ namespace PhpActivityEditor
 			this.ApplyToActivity(this.activity);
 		}
 
-		private void OnRefreshInvoke(object f, EventArgs o)
+		private void OnRefreshInvoke(object sender, EventArgs e)
 		{
 			this.LoadPhpFiles();
 		}

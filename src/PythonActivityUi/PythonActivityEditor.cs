@@ -47,37 +47,37 @@ namespace PythonActivityUi
             this.fileWatcher.EnableRaisingEvents = true;
         }
 
-        private void OnWatcherRenamed(object f, RenamedEventArgs o)
+        private void OnWatcherRenamed(object sender, RenamedEventArgs e)
         {
             fileWatcher.EnableRaisingEvents = false;
             RefreshPyFiles();
             fileWatcher.EnableRaisingEvents = true;
         }
 
-        private void OnWatcherChanged(object f, FileSystemEventArgs o)
+        private void OnWatcherChanged(object sender, FileSystemEventArgs e)
         {
             fileWatcher.EnableRaisingEvents = false;
             RefreshPyFiles();
             fileWatcher.EnableRaisingEvents = true;
         }
 
-        private void OnWatcherCreated(object f, FileSystemEventArgs o)
+        private void OnWatcherCreated(object sender, FileSystemEventArgs e)
         {
             fileWatcher.EnableRaisingEvents = false;
             RefreshPyFiles();
             fileWatcher.EnableRaisingEvents = true;
         }
 
-        private void SaveToActivity(PythonActivity f)
+        private void SaveToActivity(PythonActivity target)
         {
-            f.VarList = this.selectVarNames.VarNames;
-            f.PyFile = this.cbPyFile.Text;
-            f.Name = this.tbActivityName.Text;
+            target.VarList = this.selectVarNames.VarNames;
+            target.PyFile = this.cbPyFile.Text;
+            target.Name = this.tbActivityName.Text;
         }
 
-        public override void SetActivity(Activity f)
+        public override void SetActivity(Activity activity)
         {
-            this.activity = f as PythonActivity;
+            this.activity = activity as PythonActivity;
             this.tbActivityName.Text = this.activity.Name;
             this.cbPyFile.Text = this.activity.PyFile;
             if (!string.IsNullOrEmpty(PythonActivity.PythonPath))
@@ -87,38 +87,38 @@ namespace PythonActivityUi
             this.selectVarNames.VarNames = this.activity.VarList;
         }
 
-        private void OnHelpClicked(object f, LinkLabelLinkClickedEventArgs o)
+        private void OnHelpClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Process.Start(StringTable.Get(2754));
         }
 
-        private void OnNewFileClicked(object f, System.Windows.Forms.LinkLabelLinkClickedEventArgs o)
+        private void OnNewFileClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            SaveFileDialog v = new SaveFileDialog();
-            v.Filter = StringTable.Get(3628);
-            v.InitialDirectory = PythonActivity.PythonDir;
-            v.DefaultExt = StringTable.Get(3650);
-            if (v.ShowDialog() != DialogResult.OK)
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.Filter = StringTable.Get(3628);
+            saveFileDialog.InitialDirectory = PythonActivity.PythonDir;
+            saveFileDialog.DefaultExt = StringTable.Get(3650);
+            if (saveFileDialog.ShowDialog() != DialogResult.OK)
             {
                 return;
             }
-            File.WriteAllText(v.FileName, litext.Properties.Resource.python, Encoding.UTF8);
+            File.WriteAllText(saveFileDialog.FileName, litext.Properties.Resource.python, Encoding.UTF8);
         }
 
-        private void OnTestClicked(object f, EventArgs o)
+        private void OnTestClicked(object sender, EventArgs e)
         {
-            PythonActivity v = new PythonActivity();
-            this.SaveToActivity(v);
-            ActivityContext w = API.GetDesignActivityContext();
+            PythonActivity testActivity = new PythonActivity();
+            this.SaveToActivity(testActivity);
+            ActivityContext context = API.GetDesignActivityContext();
             try
             {
-                v.Validate(w);
-                v.TestExecute(w);
+                testActivity.Validate(context);
+                testActivity.TestExecute(context);
                 MessageBox.Show(StringTable.Get(2922), StringTable.Get(2384));
             }
-            catch (System.Exception u)
+            catch (System.Exception ex)
             {
-                MessageBox.Show(u.Message, StringTable.Get(2970));
+                MessageBox.Show(ex.Message, StringTable.Get(2970));
             }
         }
 
@@ -126,15 +126,14 @@ namespace PythonActivityUi
         {
             lock (refreshLock)
             {
-                string u = this.cbPyFile.Text;
+                string selected = this.cbPyFile.Text;
                 this.cbPyFile.Items.Clear();
-                string[] v = Directory.GetFiles(PythonActivity.PythonDir, StringTable.Get(3616));
-                for (int w = 0; w < v.Length; w++)
+                string[] files = Directory.GetFiles(PythonActivity.PythonDir, StringTable.Get(3616));
+                for (int i = 0; i < files.Length; i++)
                 {
-                    var x = v[w];
-                    this.cbPyFile.Items.Add(Path.GetFileName(x));
+                    this.cbPyFile.Items.Add(Path.GetFileName(files[i]));
                 }
-                this.cbPyFile.Text = u;
+                this.cbPyFile.Text = selected;
                 if (string.IsNullOrEmpty(this.cbPyFile.Text))
                 {
                     if (this.cbPyFile.Items.Count > 0)
@@ -157,28 +156,28 @@ namespace PythonActivityUi
             }
         }
 
-        private void OnOpenFolderClicked(object f, LinkLabelLinkClickedEventArgs o)
+        private void OnOpenFolderClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Process.Start(PythonActivity.PythonDir);
         }
 
-        private void OnEditFileClicked(object f, LinkLabelLinkClickedEventArgs o)
+        private void OnEditFileClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            var v = PythonActivity.PythonDir + cbPyFile.Text;
-            if (!File.Exists(v))
+            var file = PythonActivity.PythonDir + cbPyFile.Text;
+            if (!File.Exists(file))
             {
                 return;
             }
-            System.Diagnostics.Process.Start(v);
+            System.Diagnostics.Process.Start(file);
         }
 
-        protected override void Dispose(bool f)
+        protected override void Dispose(bool disposing)
         {
-            if (f && this.components != null)
+            if (disposing && this.components != null)
             {
                 this.components.Dispose();
             }
-            base.Dispose(f);
+            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
@@ -339,7 +338,7 @@ namespace PythonActivityUi
             SaveToActivity(activity);
         }
 
-        private void OnRefreshInvoked(object f, EventArgs o)
+        private void OnRefreshInvoked(object sender, EventArgs e)
         {
             LoadPyFiles();
         }
