@@ -8,9 +8,6 @@ using Newtonsoft.Json.Linq;
 using System.Web;
 using litsdk;
 using litext;
-using System.Security.Cryptography;
-using System.CodeDom.Compiler;
-using Microsoft.CSharp;
 using System.Windows.Forms;
 
 namespace ScriptExecution
@@ -22,8 +19,7 @@ namespace ScriptExecution
             string[] paths = (Environment.GetEnvironmentVariable(StringTable.Get(0), EnvironmentVariableTarget.Machine) ?? Environment.GetEnvironmentVariable(StringTable.Get(0))).Split(Path.PathSeparator);
             for (int i = 0; i < paths.Length; i++)
             {
-                string candidate = (string)(Path.Combine((string)(paths[i])
-                   , fileName));
+                string candidate = Path.Combine(paths[i], fileName);
                 if (File.Exists(candidate))
                 {
                     return candidate;
@@ -40,6 +36,7 @@ namespace ScriptExecution
             return dir;
         }
 
+        //快捷执行
         internal static string RunProcess(string fileName, string workingDirectory, string arguments, ProcessWindowStyle windowStyle, Encoding outputEncoding)
         {
             Process process = new Process();
@@ -61,15 +58,16 @@ namespace ScriptExecution
             }
             process.WaitForExit();
             return output;
-        }        //快捷执行
+        }
 
+        //执行代码
         public static void Execute(ActivityContext context, string scriptFile, string exePath, List<string> varlist, string exeargs = "")
         {
             string encodedJson = "";
             //转到json
-            List<Variable> varList2 = context.Variables.FindAll(f => varlist.Contains(f.Name));
+            List<Variable> variables = context.Variables.FindAll(f => varlist.Contains(f.Name));
             Dictionary<string, object> values = new Dictionary<string, object>();
-            foreach (var item in varList2)
+            foreach (var item in variables)
             {
                 switch (item.VariableType)
                 {
@@ -130,7 +128,7 @@ namespace ScriptExecution
             }
             catch { }
             //转为变量
-            foreach (var item in varList2)
+            foreach (var item in variables)
             {
                 if (resultValues.ContainsKey(item.Name))
                 {
@@ -144,18 +142,18 @@ namespace ScriptExecution
                             break;
                         case VariableType.List:
                             if (!(resultValues[item.Name] is JArray list)) break;
-                            List<string> list2 = new List<string>();
-                            foreach (var itemList2 in list)
+                            List<string> listValue = new List<string>();
+                            foreach (var element in list)
                             {
-                                list2.Add($"{itemList2}");
+                                listValue.Add($"{element}");
                             }
-                            item.ListValue = list2;
+                            item.ListValue = listValue;
                             break;
                         default:
                             break;
                     }
                 }
             }
-        }        //执行代码
+        }
     }
 }
