@@ -3,11 +3,8 @@ using Microsoft.CSharp;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using System.Windows.Forms;
-using litext;
 
 namespace litext
 {
@@ -49,10 +46,10 @@ namespace litext
         {
             string evalcode = context.ReplaceVar(Code);
             string hashstr = "";
-            using (MD5 mD = MD5.Create())
+            using (MD5 md5 = MD5.Create())
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(evalcode);
-                hashstr = BitConverter.ToString(mD.ComputeHash(bytes)).Replace(StringTable.Get(122), "");
+                hashstr = BitConverter.ToString(md5.ComputeHash(bytes)).Replace(StringTable.Get(122), "");
             }
             hashstr = StringTable.Get(128) + hashstr;
             if (compiledScripts.ContainsKey(hashstr))
