@@ -73,7 +73,7 @@ namespace IniActivityPlugin
             tbActivityName.Text = iActivity.Name;
         }
 
-        void TbInsertVarName_VarNameInserted(object sender, LinkLabelLinkClickedEventArgs e)
+        void lblAutoChoiceIniFile_Click(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // 将变量名插入到INI/配置文件名
             tbInsertVarName.ShowMenu();
@@ -444,7 +444,7 @@ namespace IniActivityPlugin
             this.lblAutoChoiceIniFile.TabIndex = 4;
             this.lblAutoChoiceIniFile.TabStop = true;
             this.lblAutoChoiceIniFile.Text = "自动选择文件";
-            this.lblAutoChoiceIniFile.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.TbInsertVarName_VarNameInserted);
+            this.lblAutoChoiceIniFile.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lblAutoChoiceIniFile_Click);
             // 
             // btnWriteValue
             // 
@@ -517,10 +517,9 @@ namespace IniActivityPlugin
             foreach (ListViewItem li in lvConfig.Items)
             {
 
-                string section = li.Text;
                 var cfg = new IniConfig()
                 {
-                    Section = section,
+                    Section = li.Text,
                     Key = li.SubItems[1].Text,
                     VarName = li.SubItems[2].Text
                 };
