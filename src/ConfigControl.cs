@@ -20,9 +20,9 @@ namespace litext
             SaveActivity = new Action(SaveCodeActivity);
         }
 
-        public override void SetActivity(Activity f)
+        public override void SetActivity(Activity act)
         {
-            activity = f as CSharpActivity;
+            activity = act as CSharpActivity;
             tbActivityName.Text = activity.Name;
             tbCode.Text = activity.Code;
         }
